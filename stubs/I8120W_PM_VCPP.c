@@ -7,12 +7,16 @@
 enum
 {
     RetCode_NoError = 0, RetCode_SlotNumberError = 10003, RetCode_InitError = 10007, RetCode_SlotNotInit = 10041,
-    RetCode_BaudRateError = 1051, RetCode_PMIDNotExist = 1000
+    RetCode_SoftBufferIsEmpty = 10021, RetCode_BaudRateError = 1051, RetCode_PMIDNotExist = 1000,
+    RetCode_DataNameError = 1001, RatioError_NoGetCMD = 1010, RatioError_NoSetCMD = 1011, RatioError_NoResp = 1012,
+    FirmError_NoGetCMD = 1020, FirmError_NoResp = 1021, PMError_NoSetCMD = 1030, PMError_NoResp = 1031
 };
+enum { GetRatio = 1, SetRatio = 2, GetFirmVer = 4, SetNewPMID = 8 };
 
-static struct meter { uint8_t id; } meters[2] = {{1}, {2}};
-static uint8_t opened, baud = 3, count, ids[256];
-static uint32_t resptime = 1000;
+static struct meter { uint8_t id; uint16_t meterRatio, ptRatio, ctRatio, firmVer; } meters[2] = {{1, 1, 1, 1, 0x0110}, {2, 1, 1, 1, 0x0110}};
+static uint8_t opened, autoResp, baud = 3, count, ids[256], sent[256], buffered[256];
+static uint32_t respTime = 1000;
+static float buffer[256][36];
 
 static uint32_t slot(uint8_t s)
 {
@@ -55,7 +59,7 @@ uint32_t I8120PM_ActiveModule(uint8_t s)
 uint32_t I8120PM_CloseModule(uint8_t s)
 {
     uint32_t r = slot(s);
-    if (!r) opened = 0;
+    if (!r) opened = autoResp = 0;
     return r;
 }
 
@@ -65,6 +69,16 @@ uint32_t I8120PM_GetFirmwareVersion(uint8_t s)
 {
     uint32_t r = slot(s);
     return r ? r : 0x0102;
+}
+
+uint32_t I8120PM_ResetFirmware(uint8_t s)
+{
+    uint32_t r = slot(s);
+    if (r) return r;
+    autoResp = 0;
+    memset(sent, 0, sizeof sent);
+    memset(buffered, 0, sizeof buffered);
+    return RetCode_NoError;
 }
 
 uint32_t I8120PM_GetPMIDs(uint8_t s, uint8_t *n, uint8_t *list)
@@ -100,14 +114,14 @@ uint32_t I8120PM_SetBaudRate(uint8_t s, uint8_t b)
 uint32_t I8120PM_SetAutoRespTime(uint8_t s, uint32_t ms)
 {
     uint32_t r = slot(s);
-    if (!r) resptime = ms;
+    if (!r) respTime = ms;
     return r;
 }
 
 uint32_t I8120PM_GetAutoRespTime(uint8_t s, uint32_t *ms)
 {
     uint32_t r = slot(s);
-    if (!r) *ms = resptime;
+    if (!r) *ms = respTime;
     return r;
 }
 
@@ -122,5 +136,136 @@ uint32_t I8120PM_GetPowerMeterStatus(uint8_t s, uint8_t id, uint8_t *status)
 {
     uint32_t r = listed(s, id);
     if (!r) *status = meter(id) != 0;
+    return r;
+}
+
+uint32_t I8120PM_StartAutoResp(uint8_t s)
+{
+    uint32_t r = slot(s);
+    if (!r) autoResp = 1;
+    return r;
+}
+
+uint32_t I8120PM_StopAutoResp(uint8_t s)
+{
+    uint32_t r = slot(s);
+    if (!r) autoResp = 0;
+    return r;
+}
+
+static uint32_t buffered_data(uint8_t id)
+{
+    for (int i = 0; autoResp && i < count; i++)
+    {
+        struct meter *m = meter(ids[i]);
+        for (int c = 0; m && c < 4; c++)
+        {
+            double v = 220.0 * m->ptRatio, a = (5.0 + c) * m->ctRatio, kva = v * a / 1000;
+            float values[9] = {v, a, kva * 0.8, kva * 0.6, kva, 0.8, kva * 0.8, kva * 0.6, kva};
+            memcpy(buffer[m->id] + 9 * c, values, sizeof values);
+        }
+        if (m) buffered[m->id] = 1;
+    }
+    return buffered[id] ? RetCode_NoError : RetCode_SoftBufferIsEmpty;
+}
+
+uint32_t I8120PM_ReadData(uint8_t s, uint8_t id, uint16_t name, float *value)
+{
+    uint32_t r = listed(s, id);
+    if (!r && name > 35) r = RetCode_DataNameError;
+    if (!r && !(r = buffered_data(id))) *value = buffer[id][name];
+    return r;
+}
+
+uint32_t I8120PM_ReadAllData_BYTE(uint8_t s, uint8_t id, uint16_t *len, uint8_t *data)
+{
+    uint32_t r = listed(s, id);
+    if (!r && !(r = buffered_data(id))) memcpy(data, buffer[id], *len = sizeof buffer[id]);
+    return r;
+}
+
+uint32_t I8120PM_ReadAllData_FLOAT(uint8_t s, uint8_t id, uint16_t *len, float *data)
+{
+    uint32_t r = listed(s, id);
+    if (!r && !(r = buffered_data(id))) memcpy(data, buffer[id], (*len = 36) * sizeof(float));
+    return r;
+}
+
+static uint32_t send(uint8_t s, uint8_t id, uint8_t command)
+{
+    uint32_t r = listed(s, id);
+    if (!r) sent[id] |= command;
+    return r;
+}
+
+static uint32_t reply(uint8_t s, uint8_t id, uint8_t command, uint32_t noCommand, uint32_t noResponse, struct meter **m)
+{
+    uint32_t r = listed(s, id);
+    if (r) return r;
+    if (!(sent[id] & command)) return noCommand;
+    sent[id] &= ~command;
+    return (*m = meter(id)) ? RetCode_NoError : noResponse;
+}
+
+uint32_t I8120PM_GetRatioCMD(uint8_t s, uint8_t id) { return send(s, id, GetRatio); }
+
+uint32_t I8120PM_GetRatioValue(uint8_t s, uint8_t id, uint16_t *meterRatio, uint16_t *ptRatio, uint16_t *ctRatio)
+{
+    struct meter *m;
+    uint32_t r = reply(s, id, GetRatio, RatioError_NoGetCMD, RatioError_NoResp, &m);
+    if (r) return r;
+    *meterRatio = m->meterRatio;
+    *ptRatio = m->ptRatio;
+    *ctRatio = m->ctRatio;
+    return RetCode_NoError;
+}
+
+uint32_t I8120PM_SetRatioCMD(uint8_t s, uint8_t id, uint16_t meterRatio, uint16_t ptRatio, uint16_t ctRatio)
+{
+    struct meter *m = meter(id);
+    uint32_t r = send(s, id, SetRatio);
+    if (!r && m)
+    {
+        m->meterRatio = meterRatio;
+        m->ptRatio = ptRatio;
+        m->ctRatio = ctRatio;
+    }
+    return r;
+}
+
+uint32_t I8120PM_SetRatioResp(uint8_t s, uint8_t id, uint64_t *resp)
+{
+    struct meter *m;
+    uint32_t r = reply(s, id, SetRatio, RatioError_NoSetCMD, RatioError_NoResp, &m);
+    if (!r) *resp = (uint64_t)m->meterRatio << 32 | (uint32_t)m->ptRatio << 16 | m->ctRatio;
+    return r;
+}
+
+uint32_t I8120PM_GetPMFirmVerCMD(uint8_t s, uint8_t id) { return send(s, id, GetFirmVer); }
+
+uint32_t I8120PM_GetPMFirmVerValue(uint8_t s, uint8_t id, uint16_t *firmVer)
+{
+    struct meter *m;
+    uint32_t r = reply(s, id, GetFirmVer, FirmError_NoGetCMD, FirmError_NoResp, &m);
+    if (!r) *firmVer = m->firmVer;
+    return r;
+}
+
+uint32_t I8120PM_SetNewPMIDCMD(uint8_t s, uint8_t oldId, uint8_t newId)
+{
+    struct meter *m = meter(oldId);
+    uint32_t r = listed(s, oldId);
+    if (r) return r;
+    ids[position(oldId)] = newId;
+    if (m) m->id = newId;
+    sent[newId] |= SetNewPMID;
+    return RetCode_NoError;
+}
+
+uint32_t I8120PM_SetNewPMIDResp(uint8_t s, uint8_t id, uint64_t *resp)
+{
+    struct meter *m;
+    uint32_t r = reply(s, id, SetNewPMID, PMError_NoSetCMD, PMError_NoResp, &m);
+    if (!r) *resp = id;
     return r;
 }
