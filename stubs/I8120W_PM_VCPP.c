@@ -153,7 +153,7 @@ uint32_t I8120PM_StopAutoResp(uint8_t s)
     return r;
 }
 
-static uint32_t buffered_data(uint8_t id)
+static uint32_t bufferedData(uint8_t id)
 {
     for (int i = 0; autoResp && i < count; i++)
     {
@@ -173,21 +173,21 @@ uint32_t I8120PM_ReadData(uint8_t s, uint8_t id, uint16_t name, float *value)
 {
     uint32_t r = listed(s, id);
     if (!r && name > 35) r = RetCode_DataNameError;
-    if (!r && !(r = buffered_data(id))) *value = buffer[id][name];
+    if (!r && !(r = bufferedData(id))) *value = buffer[id][name];
     return r;
 }
 
 uint32_t I8120PM_ReadAllData_BYTE(uint8_t s, uint8_t id, uint16_t *len, uint8_t *data)
 {
     uint32_t r = listed(s, id);
-    if (!r && !(r = buffered_data(id))) memcpy(data, buffer[id], *len = sizeof buffer[id]);
+    if (!r && !(r = bufferedData(id))) memcpy(data, buffer[id], *len = sizeof buffer[id]);
     return r;
 }
 
 uint32_t I8120PM_ReadAllData_FLOAT(uint8_t s, uint8_t id, uint16_t *len, float *data)
 {
     uint32_t r = listed(s, id);
-    if (!r && !(r = buffered_data(id))) memcpy(data, buffer[id], (*len = 36) * sizeof(float));
+    if (!r && !(r = bufferedData(id))) memcpy(data, buffer[id], (*len = 36) * sizeof(float));
     return r;
 }
 
