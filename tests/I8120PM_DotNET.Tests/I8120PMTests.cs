@@ -99,14 +99,14 @@ namespace I8120PM_DotNET.Tests
 
             Ok(I8120PM_ReadAllData_FLOAT(1, 2, ref length, values));
             Assert.Equal(36, length);
-            for (int i = 0; i < 36; i++)
+            for (int i = 0; i < values.Length; i++)
             {
                 I8120PM_ReadData(1, 2, (PM_DataName)i, ref value);
                 Assert.Equal(value, values[i]);
             }
             Ok(I8120PM_ReadAllData_BYTE(1, 2, ref length, bytes));
             Assert.Equal(144, length);
-            Buffer.BlockCopy(values, 0, expected, 0, 144);
+            Buffer.BlockCopy(values, 0, expected, 0, expected.Length);
             Assert.Equal(expected, bytes);
             Assert.Equal(RetCode_DataNameError, I8120PM_ReadData(1, 2, (PM_DataName)36, ref value));
         }
